@@ -31,8 +31,8 @@ namespace System.Management
 
             return ManagementObject.Instances(match.Groups[1].Value).Where(instance => !match.Groups[2].Success
                 // As in WQL, an instance without the property matches neither = nor <>.
-                || instance[match.Groups[2].Value] != null
-                && ManagementObject.Same(instance[match.Groups[2].Value], match.Groups[4].Value.Trim('\'')) == (match.Groups[3].Value == "="));
+                || instance[match.Groups[2].Value] is object value
+                && ManagementObject.Same(value, match.Groups[4].Value.Trim('\'')) == (match.Groups[3].Value == "="));
         }
     }
 
