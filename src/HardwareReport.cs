@@ -24,7 +24,7 @@ namespace HardwareLicense
             // The identifier joins three parts in this order: the removable-drive volume name, the
             // baseboard serial, and the volume serial of the current directory's drive. Reordering
             // them changes every identifier issued.
-            Console.WriteLine(GetBiosSerial().ToString() + GetDiskSerial().ToString() + GetVolumeSerial(System.IO.Path.GetPathRoot(new FileInfo(Directory.GetCurrentDirectory()).FullName)));
+            Console.WriteLine(GetBiosSerial() + GetDiskSerial() + GetVolumeSerial(System.IO.Path.GetPathRoot(new FileInfo(Directory.GetCurrentDirectory()).FullName)));
             // This waits for a key so the console window stays open to show the identifier.
             Console.ReadKey();
         }
@@ -41,7 +41,7 @@ namespace HardwareLicense
                 break;
             }
 
-            return (Regex.Replace(serial.ToString(), "[^a-zA-Z0-9]", "")); ;
+            return Regex.Replace(serial, "[^a-zA-Z0-9]", "");
         }
 		[MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetBoardSerial()
@@ -54,7 +54,7 @@ namespace HardwareLicense
                 break;
             }
 
-            return (cpuInfo.ToString());
+            return cpuInfo;
         }
 		[MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetBiosSerial()
@@ -69,7 +69,7 @@ namespace HardwareLicense
                 break;
             }
 
-            return (diskName.ToString());
+            return diskName;
         }
 		[MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetDiskSerial()
@@ -83,7 +83,7 @@ namespace HardwareLicense
             }
 
             // Everything but ASCII letters and digits is stripped, so "AB-12 3" becomes "AB123".
-            return (Regex.Replace(mbInfo.ToString(), "[^a-zA-Z0-9]", ""));
+            return Regex.Replace(mbInfo, "[^a-zA-Z0-9]", "");
         }
 		[MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetVolumeSerial(string volumeRoot)
