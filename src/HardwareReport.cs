@@ -47,8 +47,8 @@ namespace HardwareLicense
         public static string GetBoardSerial()
         {
             string cpuInfo = string.Empty;
-            ManagementObjectSearcher managemen = new ManagementObjectSearcher("SELECT * FROM Win32_Processor");
-            foreach (ManagementObject mo in managemen.Get())
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Processor");
+            foreach (ManagementObject mo in searcher.Get())
             {
                 cpuInfo = mo["SerialNumber"].ToString();
                 break;
@@ -75,8 +75,8 @@ namespace HardwareLicense
         public static string GetDiskSerial()
         {
             string mbInfo = string.Empty;
-            ManagementObjectSearcher managemen = new ManagementObjectSearcher("SELECT * FROM Win32_BaseBoard");
-            foreach (ManagementObject mo in managemen.Get())
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_BaseBoard");
+            foreach (ManagementObject mo in searcher.Get())
             {
                 mbInfo = mo["SerialNumber"].ToString();
                 break;
